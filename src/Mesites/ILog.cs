@@ -1,0 +1,5 @@
+namespace Mesites {
+    public interface ILog {
+        void Info(string origen, string mensaje);
+    }
+}
