@@ -44,23 +44,27 @@ namespace mescgi {
                 coll = new NameValueCollection();
                 CopiarParametros(coll);
 
-                // Imprimir los siguientes elementos solo si estamos en un contexto web
-                string path = Environment.GetEnvironmentVariable("PATH_INFO");
-                // Headers are written only when PATH_INFO exists, so a command-line run prints
-                // bare output. The blank line after Content-Type ends the headers and must come
-                // before any body text.
-                if (path != null) {
-                    Console.Write("HTTP/1.1 200 OK\n");
-                    Console.Write("Content-Type: application/json\n\n");
-                }
-                // This answer is labelled application/json even when --ls returns the plain-text
-                // rule list.
                 if (Environment.CommandLine.Contains("--ls"))
                     salida=ListarReglas(coll);
                 else
                     salida = WebHelper.AtenderPeticion(coll, "", "text/json");
+                // Imprimir los siguientes elementos solo si estamos en un contexto web
+                string path = Environment.GetEnvironmentVariable("PATH_INFO");
+                // Headers are written only when PATH_INFO exists, so a command-line run prints
+                // bare output. The blank line after Content-Type ends the headers and must come
+                // before any body text. They follow the answer, so a failure above is not sent as
+                // 200 OK.
+                // This answer is labelled application/json even when --ls returns the plain-text
+                // rule list.
+                if (path != null) {
+                    Console.Write("HTTP/1.1 200 OK\n");
+                    Console.Write("Content-Type: application/json\n\n");
+                }
                 Console.WriteLine(salida);
             } catch (Exception e) {
+                // En un contexto web el cliente recibe el fallo
+                if (Environment.GetEnvironmentVariable("PATH_INFO") != null)
+                    Console.Write("HTTP/1.1 500 Internal Server Error\n\n");
                 Console.Error.WriteLine("*************************************");
                 Console.Error.WriteLine(" ERROR ");
                 Console.Error.WriteLine("*************************************");
@@ -141,7 +145,7 @@ namespace mescgi {
             // Poner los parametros de la linea de comandos en el campos
             string[] cmdLineParams = Environment.GetCommandLineArgs();
             foreach (string param in cmdLineParams) {
-                var fragmentos = param.Split('=');
+                var fragmentos = param.Split('=', 2);
                 if (fragmentos.Length >= 2)
                     doc.Campos[fragmentos[0]] = fragmentos[1];
 
@@ -154,9 +158,9 @@ namespace mescgi {
             string[] queryParms = queryString.Split('&');
 
             foreach (string par in queryParms) {
-                var fragmentos = par.Split('=');
+                var fragmentos = par.Split('=', 2);
                 if (fragmentos.Length > 1)
-                    doc.Campos[fragmentos[0]] = fragmentos[1];
+                    doc.Campos[fragmentos[0]] = WebUtility.UrlDecode(fragmentos[1]);
             }
         }
 
@@ -164,9 +168,9 @@ namespace mescgi {
             // Poner los parametros de la linea de comandos en el campos
             string[] cmdLineParams = Environment.GetCommandLineArgs();
             foreach (string param in cmdLineParams) {
-                var fragmentos = param.Split('=');
-                // Only the text between the first and second '=' is kept, so "a=b=c" stores "b"
-                // under "a". An argument with no '=' is ignored, and so is the program path. A
+                var fragmentos = param.Split('=', 2);
+                // The text after the first '=' is the value, so "a=b=c" stores "b=c" under "a".
+                // An argument with no '=' is ignored, and so is the program path. A
                 // later value for the same name replaces an earlier one.
                 if (fragmentos.Length >= 2)
                     Campos[fragmentos[0]] = fragmentos[1];
@@ -180,13 +184,13 @@ namespace mescgi {
             string[] queryParms = queryString.Split('&');
 
             // Query pairs are read after the command line, so a query value overwrites a
-            // command-line value of the same name. Values are stored without URL decoding, so
-            // "%20" stays as written. An empty QUERY_STRING yields one empty piece, which the
+            // command-line value of the same name. Values are URL-decoded, so "%20" and "+" give
+            // a space. An empty QUERY_STRING yields one empty piece, which the
             // length check skips.
             foreach (string par in queryParms) {
-                var fragmentos = par.Split('=');
+                var fragmentos = par.Split('=', 2);
                 if (fragmentos.Length > 1)
-                    Campos[fragmentos[0]] = fragmentos[1];
+                    Campos[fragmentos[0]] = WebUtility.UrlDecode(fragmentos[1]);
             }
         }
 
@@ -207,10 +211,11 @@ namespace mescgi {
                 Int32 readLength = Convert.ToInt32(Environment.GetEnvironmentVariable("CONTENT_LENGTH"));
                 if (readLength > 2048)
                     readLength = 2048; // Lets not fill up the browser!!  (or hang it, which has effect too.
-                // Each Console.Read returns one character. If the body ends early it returns -1,
-                // and Convert.ToChar(-1) throws.
-                for (int i = 0; i < readLength; i++)
-                    poststr += Convert.ToChar(Console.Read());
+                // CONTENT_LENGTH counts bytes, so the body is read as bytes and decoded as UTF-8.
+                // If the body ends early ReadExactly throws.
+                var cuerpo = new byte[readLength];
+                Console.OpenStandardInput().ReadExactly(cuerpo);
+                poststr = Encoding.UTF8.GetString(cuerpo);
                 Console.Write("<br/>Post Data length: " + readLength + " Post data: " + WebUtility.HtmlEncode(poststr));
             } else {
                 Console.Write("<br/>The GET Query String (env: QUERY_STRING): " + WebUtility.HtmlEncode(Environment.GetEnvironmentVariable("QUERY_STRING")));

@@ -52,23 +52,31 @@ namespace mescgi.Tests {
             var entorno = Web("/status", "", "POST");
             entorno["CONTENT_LENGTH"] = "6";
             Assert.Contains("Post Data length: 6 Post data: hola=1</body>", Correr(entorno, "hola=1"));
+            // CONTENT_LENGTH cuenta bytes: "año=1" son 6
+            Assert.Contains("Post Data length: 6 Post data: a&#241;o=1</body>", Correr(entorno, "año=1"));
         }
 
         [Fact]
         public void ReglaConPathInfoLlevaEncabezados() {
             Assert.Equal("HTTP/1.1 200 OK\nContent-Type: application/json\n\n{\"resultado\":\"5\"}\n",
                 Correr(Web("/calc", "regla=Suma&a=2&b=3")));
+            // Un fallo del motor no se anuncia como 200 OK
+            Assert.Equal("HTTP/1.1 500 Internal Server Error\n\n", Correr(Web("/calc", "regla=Suma&a=x&b=3")));
         }
 
         [Fact]
         public void ReglaDesdeLineaDeComandosDaJsonSolo() {
             Assert.Equal("{\"resultado\":\"5.50\"}\n", Correr(new(), null, null, "regla=Suma", "a=2.25", "b=3.25"));
+            Assert.Equal("{\"error\":\"regla desconocida: R=1\"}\n", Correr(new(), null, null, "regla=R=1"));
         }
 
         [Fact]
         public void ConsultaReemplazaLineaDeComandos() {
             var entorno = new Dictionary<string, string> { ["QUERY_STRING"] = "a=2" };
             Assert.Equal("{\"resultado\":\"5\"}\n", Correr(entorno, null, null, "regla=Suma", "a=100", "b=3"));
+            // Los valores de la consulta se decodifican y llegan enteros tras el primer '='
+            entorno["QUERY_STRING"] = "regla=No+es%3Dregla=1";
+            Assert.Equal("{\"error\":\"regla desconocida: No es=regla=1\"}\n", Correr(entorno));
         }
 
         [Fact]
