@@ -31,7 +31,6 @@ namespace mescgi {
         }
 
         private static void AtenderPeticion() {
-            NameValueCollection coll;
             String salida = "";
             try {
                 // Cambiar al subdirectorio actual
@@ -41,7 +40,7 @@ namespace mescgi {
                 if (!Environment.CommandLine.Contains("--actualdir"))
                     Directory.SetCurrentDirectory(directorio);
 
-                coll = new NameValueCollection();
+                var coll = new NameValueCollection();
                 CopiarParametros(coll);
 
                 if (Environment.CommandLine.Contains("--ls"))
@@ -205,7 +204,6 @@ namespace mescgi {
             Console.Write("<br/>The translated version of the path (env: PATH_TRANSLATED): " + WebUtility.HtmlEncode(Environment.GetEnvironmentVariable("PATH_TRANSLATED")));
             string metodo = Environment.GetEnvironmentVariable("REQUEST_METHOD");
             if (metodo != null && metodo.Equals("POST")) {
-                string poststr = "";
                 // A missing CONTENT_LENGTH converts to 0, so no body is read. A non-numeric value
                 // makes Convert.ToInt32 throw out of Status.
                 Int32 readLength = Convert.ToInt32(Environment.GetEnvironmentVariable("CONTENT_LENGTH"));
@@ -215,7 +213,7 @@ namespace mescgi {
                 // If the body ends early ReadExactly throws.
                 var cuerpo = new byte[readLength];
                 Console.OpenStandardInput().ReadExactly(cuerpo);
-                poststr = Encoding.UTF8.GetString(cuerpo);
+                var poststr = Encoding.UTF8.GetString(cuerpo);
                 Console.Write("<br/>Post Data length: " + readLength + " Post data: " + WebUtility.HtmlEncode(poststr));
             } else {
                 Console.Write("<br/>The GET Query String (env: QUERY_STRING): " + WebUtility.HtmlEncode(Environment.GetEnvironmentVariable("QUERY_STRING")));
